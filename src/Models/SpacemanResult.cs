@@ -1,0 +1,6 @@
+namespace Garvilix.Ms.Generic2.Models
+{
+    public class SpacemanResult
+    {
+    }
+}
