@@ -6,5 +6,10 @@ namespace Garvilix.Moneysite.Veldera
         /// The money site's id at the back end.
         /// </summary>
         public const int WebId = 1;
+
+        /// <summary>
+        /// The back end's address: GARVILIX_API_URL, else the local default.
+        /// </summary>
+        public static string ApiUrl => Environment.GetEnvironmentVariable("GARVILIX_API_URL") ?? "http://localhost:5080";
     }
 }
