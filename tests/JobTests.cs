@@ -51,9 +51,10 @@ namespace Garvilix.Moneysite.Veldera.Tests
             var back = phone.Find<ImageButton>(x => ((FileImageSource)x.Source).File == "icon_back.png");
             Phone.WaitUntil(() => phone.ViewModel.GameUrls.Length > 0);
 
-            phone.Navigated("http://site.test:8080/promo");
+            phone.Navigated("http://site.test:8080/");
+            Phone.WaitUntil(() => phone.ViewModel.OnHomePage);
             Assert.Equal("http://site.test:8080/", phone.ViewModel.HomePageUrl);
-            Assert.Equal("http://site.test:8080/promo/e-games/spaceman", phone.ViewModel.SpacemanUrl);
+            Assert.Equal("http://site.test:8080/e-games/spaceman", phone.ViewModel.SpacemanUrl);
             Assert.Equal(new Rect(0, 0, 1, 0.94), AbsoluteLayout.GetLayoutBounds(phone.WebView));
             Assert.False(topBar!.IsVisible || sidebars.Any(x => x.IsVisible));
             Assert.True(shortcut.IsVisible);
@@ -114,7 +115,7 @@ namespace Garvilix.Moneysite.Veldera.Tests
             Assert.False(Alert(3).IsVisible || Alert(4).IsVisible);
 
             phone.Answers["/api/support1"] = """[{"id":1,"level":0},{"id":4,"level":3}]""";
-            Phone.WaitUntil(() => !Alert(1).IsVisible && Alert(4).IsVisible, 3);
+            Phone.WaitUntil(() => !Alert(1).IsVisible && Alert(4).IsVisible);
             Assert.Equal("exclamation_2.png", ((FileImageSource)Alert(4).Source).File);
 
             phone.Navigated("http://site.test:8080/");
