@@ -32,8 +32,8 @@ namespace Garvilix.Ms.Generic2
                 {
                     _viewModel.IsLoading = true;
                     await _viewModel.CalculatePredictionResults();
-                    _viewModel.IsLoading = false;
                 }
+                _viewModel.IsLoading = false;
             }
             else
             {
@@ -57,7 +57,7 @@ namespace Garvilix.Ms.Generic2
                 else
                 {
                     _viewModel.HomePageUrl = GetHomepageUrl(e.Url);
-                    _viewModel.SpacemanUrl = e.Url + (e.Url.EndsWith('/') ? "" : "/") + "e-games/spaceman";
+                    _viewModel.SpacemanUrl = _viewModel.HomePageUrl + "e-games/spaceman";
                     await _viewModel.CheckIfIsOnGamePage(e.Url);
                     await _viewModel.CheckIfIsOnHomePage(e.Url);
 

@@ -96,7 +96,7 @@ namespace Garvilix.Moneysite.Veldera.Tests
             Assert.Equal("http://site.test:8080/", ((UrlWebViewSource)phone.WebView.Source).Url);
 
             phone.Tap(phone.Image("spaceman_button.png"));
-            Assert.Equal("http://site.test:8080/promo/e-games/spaceman", ((UrlWebViewSource)phone.WebView.Source).Url);
+            Assert.Equal("http://site.test:8080/e-games/spaceman", ((UrlWebViewSource)phone.WebView.Source).Url);
         }
 
         [Fact]
@@ -136,6 +136,10 @@ namespace Garvilix.Moneysite.Veldera.Tests
             Phone.WaitUntil(() => phone.ViewModel.ReadyToLoad && !phone.ViewModel.IsLoading);
             Assert.Equal(1, phone.Count("/api/support1"));
             Assert.DoesNotContain(phone.ViewModel.CategoryAlerts.Values, x => x.IsVisible);
+
+            Phone.WaitUntil(() => phone.Count("/api/support1") > 1);
+            phone.Answers["/api/support1"] = """[{"id":1,"level":1}]""";
+            Phone.WaitUntil(() => phone.ViewModel.CategoryAlerts[1].IsVisible);
         }
 
         [Fact]
@@ -180,6 +184,13 @@ namespace Garvilix.Moneysite.Veldera.Tests
 
             phone.SetOnline(false);
             Assert.True(phone.ViewModel.IsLoading);
+
+            Phone.WaitUntil(() => phone.ViewModel.GameUrls.Length > 0);
+            phone.Navigated(GameUrl);
+            Phone.WaitUntil(() => phone.ViewModel.ReadyToLoad && !phone.ViewModel.IsLoading);
+            phone.SetOnline(false);
+            phone.SetOnline(true);
+            Assert.False(phone.ViewModel.IsLoading);
         }
     }
 }

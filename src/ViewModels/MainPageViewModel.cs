@@ -23,6 +23,7 @@ namespace Garvilix.Ms.Generic2.ViewModels
 
         private System.Timers.Timer _introTimer;
         private System.Timers.Timer _updateResultTimer;
+        private int _updating;
 
 
         [ObservableProperty]
@@ -130,13 +131,27 @@ namespace Garvilix.Ms.Generic2.ViewModels
         /// </summary>
         private async void _updateResultTimer_Elapsed(object? sender, System.Timers.ElapsedEventArgs e)
         {
-            Support1Results = await _support1Service.GetSupport1ResultAsync();
-            RefreshAlertDisplay();
-            InfoPopupElapsedRounds = GetOpenedInfoPopupElapsedRounds();
-            InfoPopupGapAvg = GetOpenedInfoPopupGapAvg();
-            // The dictionary instance never changes, only its entries, so bindings are told to
-            // re-read it here.
-            OnPropertyChanged(nameof(CategoryAlerts));
+            // A tick that comes while the last fetch still runs is skipped.
+            if (Interlocked.Exchange(ref _updating, 1) == 1)
+                return;
+            try
+            {
+                Support1Results = await _support1Service.GetSupport1ResultAsync();
+                RefreshAlertDisplay();
+                InfoPopupElapsedRounds = GetOpenedInfoPopupElapsedRounds();
+                InfoPopupGapAvg = GetOpenedInfoPopupGapAvg();
+                // The dictionary instance never changes, only its entries, so bindings are told to
+                // re-read it here.
+                OnPropertyChanged(nameof(CategoryAlerts));
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+            finally
+            {
+                _updating = 0;
+            }
         }
 
         private void OnIntroTimerElapsed(object? sender, System.Timers.ElapsedEventArgs e)
